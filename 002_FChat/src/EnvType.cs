@@ -1,0 +1,10 @@
+namespace FChat
+{
+    public enum EnvType
+    {
+        Alpha,
+        Beta,
+        ABTest,
+        Release
+    }
+}
