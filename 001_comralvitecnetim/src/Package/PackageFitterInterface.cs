@@ -2,6 +2,14 @@ using System;
 
 namespace com.ralvitec.net.im.Package
 {
+    public enum ParsePackageResultType
+    {
+        Success,
+        DataIllegal,
+        LengthNotEnough,
+        VersionMismatch
+    }
+
     /// <summary>
     /// 数据包解析器
     /// </summary>
