@@ -296,7 +296,7 @@ namespace FChat
                 {
                     if (!string.IsNullOrEmpty(dicSignInUser[selected]))
                     {
-                        xPassword.Password = Common.DecryptDES(dicSignInUser[selected], "YOUR_KEY");
+                        xPassword.Password = Common.DecryptDES(dicSignInUser[selected], "55779880");
                         xSavePassword.IsChecked = true;
                     }
                     else

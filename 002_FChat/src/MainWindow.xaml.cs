@@ -93,8 +93,6 @@ namespace FChat
             xSystemMenu.xSystemButtonSmall.Click    += new RoutedEventHandler(onSystemButtonMinClick);
             initApp();
 
-            this.Closing += new System.ComponentModel.CancelEventHandler(windowClosing);
-
             LoginWindow loginWindow    = new LoginWindow();
             loginWindow.ShowDialog();
             if (loginWindow.DialogResult != Convert.ToBoolean(1)) {
@@ -120,6 +118,7 @@ namespace FChat
                 this.Close();
                 return;
             }
+            this.Closing += new System.ComponentModel.CancelEventHandler(windowClosing);
             accountInfo.ShopId      = shopInfo.shop_id;
 
             handleSettingValue();
@@ -1251,7 +1250,7 @@ namespace FChat
             int retVal                  = imClient.sendMessage(menuHotChat.selectedUserInfo.ClientId, JObject.Parse(JsonMessage.parseToJson(jsonMessage)));
             if (retVal != 0)
             {
-                new ToastWindow(this, IMErrorInfo.getInfoByCode(retVal), 1500);
+                new ToastWindow(this, IMErrorInfo.getInfoByCode(retVal), 1500).Show();
                 return;
             }
             menuHotChat.addASendChatMessage(chatMessage);

@@ -507,7 +507,7 @@ namespace FChat.Data
         {
             ChatMessageType cm = (ChatMessageType)this.ChatType;
             StringBuilder sb = new StringBuilder();
-            if (cm == ChatMessageType.text)
+            if (cm == ChatMessageType.Text)
             {
                 List<MuiltContent> muiltContents = MuiltContent.splitMuiltContent(ChatContent);
                 foreach (MuiltContent mc in muiltContents)

@@ -251,4 +251,124 @@ namespace FChat.HttpData
             return rt;
         }
     }
+
+    public class JsonUpdateInfo
+    {
+        string _level;
+        public string level
+        {
+            get { return _level; }
+            set { _level = value; }
+        }
+        string _lasest_version;
+        public string lasest_version
+        {
+            get { return _lasest_version; }
+            set { _lasest_version = value; }
+        }
+        string _download;
+        public string download
+        {
+            get { return _download; }
+            set { _download = value; }
+        }
+
+        public static JsonUpdateInfo parse(string source)
+        {
+            JsonUpdateInfo rt = new JsonUpdateInfo();
+            try
+            {
+                JObject jobj = JObject.Parse(source);
+                rt.level = jobj["level"].ToString();
+                rt.lasest_version = jobj["lasest_version"].ToString();
+                rt.download = jobj["download"].ToString();
+            }
+            catch
+            {
+                return null;
+            }
+            return rt;
+        }
+    }
+
+    public class JsonImageResponse
+    {
+        string _im_upload_token;
+        public string im_upload_token
+        {
+            get { return _im_upload_token; }
+            set { _im_upload_token = value; }
+        }
+        int _errorcode;
+        public int errorcode
+        {
+            get { return _errorcode; }
+            set { _errorcode = value; }
+        }
+        string _data;
+        public string data
+        {
+            get { return _data; }
+            set { _data = value; }
+        }
+        string _url;
+        public string url
+        {
+            get { return _url; }
+            set { _url = value; }
+        }
+
+        public static JsonImageResponse parseToken(string source)
+        {
+            JsonImageResponse rt = new JsonImageResponse();
+            try
+            {
+                JObject jobj = JObject.Parse(source);
+                rt.im_upload_token = jobj["im_upload_token"].ToString();
+            }
+            catch
+            {
+                return null;
+            }
+            return rt;
+        }
+
+        public static JsonImageResponse parseData(string source)
+        {
+            JsonImageResponse rt = new JsonImageResponse();
+            try
+            {
+                JObject jobj = JObject.Parse(source);
+                rt.errorcode = Convert.ToInt32(jobj["errorcode"].ToString());
+                try
+                {
+                    rt.data = jobj["data"].ToString();
+                }
+                catch
+                {
+                    rt.data = "";
+                }
+            }
+            catch
+            {
+                return null;
+            }
+            return rt;
+        }
+
+        public static JsonImageResponse parseUrl(string source)
+        {
+            JsonImageResponse rt = new JsonImageResponse();
+            try
+            {
+                JObject jobj = JObject.Parse(source);
+                rt.url = jobj["url"].ToString();
+            }
+            catch
+            {
+                return null;
+            }
+            return rt;
+        }
+    }
 }
