@@ -65,13 +65,7 @@ namespace FChat.Menu
 
         public void addARecvChatMessage(tbChatMessage msg)
         {
-            tbUserInfo sender = new tbUserInfo
-            {
-                ClientId = msg.ClientId_From,
-                Avatar = msg.ClientId_From_Avatar,
-                Nickname = msg.ClientId_From_Nickname,
-                UserName = msg.ClientId_From_Nickname
-            };
+            tbUserInfo sender = userInfo(msg.ClientId_From, msg.ClientId_From_Avatar, msg.ClientId_From_Nickname);
             if (msg.ChatType == (int)ChatMessageType.System)
             {
                 // Control messages are neither stored nor shown; an ASK still opens a chat and is answered.
@@ -91,14 +85,7 @@ namespace FChat.Menu
 
         public void addASendChatMessage(tbChatMessage msg)
         {
-            tbUserInfo receiver = new tbUserInfo
-            {
-                ClientId = msg.ClientId_To,
-                Avatar = msg.ClientId_To_Avatar,
-                Nickname = msg.ClientId_To_Nickname,
-                UserName = msg.ClientId_To_Nickname
-            };
-            addAChatMessage(keepCurrentUser(receiver), msg, 0);
+            addAChatMessage(keepCurrentUser(userInfo(msg.ClientId_To, msg.ClientId_To_Avatar, msg.ClientId_To_Nickname)), msg, 0);
         }
 
         public tbHotChatUserInfo closeChat(tbHotChatUserInfo user)
@@ -168,6 +155,11 @@ namespace FChat.Menu
             currentList.Insert(0, user);
             owner.changeToCurHotUser();
             return user;
+        }
+
+        private static tbUserInfo userInfo(string clientId, string avatar, string nickname)
+        {
+            return new tbUserInfo { ClientId = clientId, Avatar = avatar, Nickname = nickname };
         }
 
         private int unreadTotal()
