@@ -33,7 +33,8 @@ namespace FChat
                     browser = null;
                 };
             }
-            browser.Navigate(new Uri(url));
+            // Source, unlike Navigate, also takes a page before the browser has loaded.
+            browser.Source = new Uri(url);
             window.Show();
             window.Activate();
         }
