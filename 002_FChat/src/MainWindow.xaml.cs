@@ -168,10 +168,10 @@ namespace FChat
             applicationIcon             = System.Drawing.Icon.ExtractAssociatedIcon(System.Windows.Forms.Application.ExecutablePath);
             this.notifyIcon             = new Forms.NotifyIcon();
             notifyIcon.BalloonTipText   = "枫聊";
-            notifyIcon.ShowBalloonTip(2000);
             notifyIcon.Text             = "枫聊";
             notifyIcon.Icon             = applicationIcon;
             notifyIcon.Visible          = true;
+            notifyIcon.ShowBalloonTip(2000);
             this.Activated              += new EventHandler(mainWindow_Activated);
             popWindow                   = new PopWindow(this);
             notifyIcon.Tag              = System.Drawing.Icon.FromHandle(new Bitmap(32, 32).GetHicon());
@@ -496,7 +496,7 @@ namespace FChat
             {
                 tbMessage.ClientId_To               = accountInfo.ClientId;
                 tbMessage.ClientId_To_Avatar        = accountInfo.Avatar;
-                tbMessage.ClientId_From_Nickname    = accountInfo.Nickname;
+                tbMessage.ClientId_To_Nickname      = accountInfo.Nickname;
             }
 
             if (tbMessage.ClientId_From.Equals(accountInfo.ClientId))
@@ -1751,6 +1751,7 @@ namespace FChat
 
                         dlg.DefaultExt          = ".png"; // Default file extension
                         dlg.Filter              = "图片文件|*.jpg;*.jpeg;*.png"; // Filter files by extension
+                        dlg.RestoreDirectory    = true;
                         // Show open file dialog box
                         Nullable<bool> result   = dlg.ShowDialog();
                         // Process open file dialog box results

@@ -133,7 +133,7 @@ namespace FChatServer
                 ["token"] = token,
                 ["upload_token"] = Guid.NewGuid().ToString("N"),
                 ["user_id"] = (string)account["client_id"],
-                [seller ? "name" : "user_name"] = (string)account["name"],
+                [seller ? "name" : "user_name"] = (string)account["user_name"],
                 ["user_head"] = BaseUrl + "images/" + (string)account["head"],
                 ["upload_auth"] = Guid.NewGuid().ToString("N"),
                 ["client_id"] = (string)account["client_id"]

@@ -64,6 +64,10 @@ namespace FChat.Tests.FChat
             Assert.True(stored.isTrue(eSetting.AutoStart));
             Assert.False(stored.isTrue(eSetting.PopWindow));
             Assert.False(stored.isTrue(eSetting.AutoUpdate));
+
+            read.AskReply = "您好，请稍等";
+            Assert.Equal(1, tbAccountInfo.updateAskReply(db, read));
+            Assert.Equal("您好，请稍等", tbAccountInfo.select(db, Me).AskReply);
         }
 
         [Fact]

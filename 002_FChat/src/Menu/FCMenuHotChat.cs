@@ -45,8 +45,7 @@ namespace FChat.Menu
 
         public void selectedAChatUser(string clientId)
         {
-            List<tbHotChatUserInfo> list = selectedChatUserType == eChatUserType.CurrentChat ? currentList : historyList;
-            tbHotChatUserInfo user = list.Find(u => u.ClientId == clientId);
+            tbHotChatUserInfo user = currentList.Find(u => u.ClientId == clientId) ?? historyList.Find(u => u.ClientId == clientId);
             if (user == null)
             {
                 return;

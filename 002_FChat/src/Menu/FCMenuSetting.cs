@@ -6,7 +6,8 @@ namespace FChat.Menu
 {
     /// <summary>
     /// A small settings window with one check box per eSetting. A change sets that bit of the
-    /// account's SettingValue, stores it and lets the main window apply it.
+    /// account's SettingValue, stores it and lets the main window apply it. Below them, the
+    /// account's reply to an ASK, stored when its box loses focus or the window closes.
     /// </summary>
     public class FCMenuSetting : FCMenu
     {
@@ -32,6 +33,10 @@ namespace FChat.Menu
                 box.Unchecked += (o, e) => change(setting, false);
                 panel.Children.Add(box);
             }
+            panel.Children.Add(new Label { Content = "自动回复", Padding = new Thickness(0, 0, 0, 5) });
+            TextBox askReply = new TextBox { Text = accountInfo.AskReply, Width = 200, AcceptsReturn = true };
+            askReply.LostFocus += (o, e) => changeAskReply(askReply.Text);
+            panel.Children.Add(askReply);
             Window window = new Window
             {
                 Title = "设置",
@@ -42,6 +47,7 @@ namespace FChat.Menu
                 ShowInTaskbar = false,
                 Owner = owner
             };
+            window.Closed += (o, e) => changeAskReply(askReply.Text);
             window.ShowDialog();
         }
 
@@ -51,6 +57,16 @@ namespace FChat.Menu
             accountInfo.SettingValue = owner.normalSetting.getValue();
             tbAccountInfo.updateSettingValue(FCSetting.getDatabaseFile(accountInfo.ClientId), accountInfo);
             owner.handleSettingValue();
+        }
+
+        private void changeAskReply(string text)
+        {
+            if (text == accountInfo.AskReply)
+            {
+                return;
+            }
+            accountInfo.AskReply = text;
+            tbAccountInfo.updateAskReply(FCSetting.getDatabaseFile(accountInfo.ClientId), accountInfo);
         }
     }
 }
