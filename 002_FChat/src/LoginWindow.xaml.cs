@@ -84,8 +84,8 @@ namespace FChat
                         {
                             try
                             {
-                                xLoginNickname.Items.Add(nickname);
                                 dicSignInUser.Add(nickname, ai.SignInKey);
+                                xLoginNickname.Items.Add(nickname);
                             }
                             catch
                             {
@@ -182,6 +182,10 @@ namespace FChat
                             }
                         }
                     }
+                    if (userInfoRsp == null)
+                    {
+                        OnHttpErrorReponse(httpIndex, null);
+                    }
                     break;
                 case 2:
                     if (rsp != null)
@@ -202,6 +206,10 @@ namespace FChat
 
                             App.Current.Properties["UserToken"] = userInfoRsp.token;
                         }
+                    }
+                    if (userInfoRsp == null)
+                    {
+                        OnHttpErrorReponse(httpIndex, null);
                     }
                     break;
                 case 3:

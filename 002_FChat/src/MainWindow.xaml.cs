@@ -1349,7 +1349,15 @@ namespace FChat
             writer.Flush();
             writer.Close();
 
-            HttpWebResponse response    = (HttpWebResponse)request.GetResponse();
+            HttpWebResponse response    = null;
+            try
+            {
+                response                = (HttpWebResponse)request.GetResponse();
+            }
+            catch (Exception exc)
+            {
+                return "";
+            }
             string encoding             = response.ContentEncoding;
             if (encoding == null || encoding.Length < 1)
             {
@@ -1358,6 +1366,8 @@ namespace FChat
             StreamReader reader         = new StreamReader(response.GetResponseStream(),
                                             Encoding.GetEncoding(encoding));
             JsonHttpResponse httpRsp    = JsonHttpResponse.parse(reader.ReadToEnd()); 
+            reader.Close();
+            response.Close();
             if (httpRsp != null)
             {
                 if (httpRsp.errcode != 0)
@@ -1427,6 +1437,7 @@ namespace FChat
             {
                 memStream.Write(buffer, 0, bytesRead);
             }
+            fileStream.Close();
 
             string stringKeyHeader = "\r\n--" + boundary + "\r\nContent-Disposition: form-data; name=\"{0}\"\r\n\r\n{1}\r\n";
 
@@ -1456,14 +1467,21 @@ namespace FChat
             requestStream.Write(tempBuffer, 0, tempBuffer.Length);
             requestStream.Close();
 
-            var httpWebResponse         = (HttpWebResponse)webRequest.GetResponse();
+            HttpWebResponse httpWebResponse = null;
+            try
+            {
+                httpWebResponse         = (HttpWebResponse)webRequest.GetResponse();
+            }
+            catch (Exception exc)
+            {
+                return "";
+            }
             using (var httpStreamReader = new StreamReader(httpWebResponse.GetResponseStream(),
                                                   Encoding.GetEncoding("utf-8")))
             {
                 responseContent         = httpStreamReader.ReadToEnd();
             }
 
-            fileStream.Close();
             httpWebResponse.Close();
             webRequest.Abort();
             return responseContent;
@@ -1995,6 +2013,7 @@ namespace FChat
                 }
             }
             catch{ }
+            R_run.Close();
             R_local.Close(); 
         }
     }

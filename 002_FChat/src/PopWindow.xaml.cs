@@ -78,9 +78,13 @@ namespace FChat
 
         private void timer_Tick(object sender, EventArgs e)
         {
-            while (this.Top > EndTop)
+            if (this.Top > EndTop)
             {
                 this.Top -= 5;
+            }
+            else
+            {
+                timer.Stop();
             }
         }
 

@@ -45,6 +45,7 @@ namespace FChat.Data
             catch (Exception ex)
             {
                 FCSetting.writeLog("SQLiteConnection ConnectToDatabase():::" + dbname+":::" + ex.ToString());
+                cnn.Dispose();
                 throw ex;
             }
         }
@@ -133,9 +134,16 @@ namespace FChat.Data
                 dbSqliteConnection.Open();
             }
 
-            int result = cmd.ExecuteNonQuery();
-            cmd.Dispose();
-            dbSqliteConnection.Close();
+            int result;
+            try
+            {
+                result = cmd.ExecuteNonQuery();
+            }
+            finally
+            {
+                cmd.Dispose();
+                dbSqliteConnection.Close();
+            }
             return result;
         }
        
