@@ -57,11 +57,17 @@ namespace com.ralvitec.net.im
         /// </summary>
         private volatile bool breakChannel = false;    //中断通道，用于将连接断掉
         /// <summary>
-        /// Set true at the start of runChannel and false when its loop exits. createChannel, run
-        /// and puhsMessageQueue use it to refuse a second start or a send before the thread runs.
+        /// Set true by run() before it starts runChannel, under runLock, and false when
+        /// runChannel's loop exits. createChannel, run and puhsMessageQueue use it to refuse a
+        /// second start or a send before the thread runs.
         /// It means "worker thread running", not "socket connected" or "signed in".
         /// </summary>
         private volatile bool isChannelRunning = false;  //通道当前是否在运行
+        /// <summary>
+        /// Makes run()'s check and start of the channel thread one step, for lookups that complete
+        /// together.
+        /// </summary>
+        private readonly object runLock = new object();
 
         //Socket参数
         private bool isTheClientSignIn = false;             //客服是否已签入
@@ -331,22 +337,26 @@ namespace com.ralvitec.net.im
         //启动执行通道
         private void run()
         {
-            // Guards against a second thread when a lookup completes while a channel is already
-            // running.
-            if (isChannelRunning)
-            {//如果通道已启动，退出
-                return;
-            }
-            //确认是否返回IM服务器的ip地址和端口号
-            if (!areReadyAccessIMServer)
+            lock (runLock)
             {
-                // Reached if run() is called before a successful lookup has filled host and port.
-                debugException(new Exception("Can't get IMServer info! httpPost not success!"));
-                return;
+                // Guards against a second thread when a lookup completes while a channel is already
+                // running.
+                if (isChannelRunning)
+                {//如果通道已启动，退出
+                    return;
+                }
+                //确认是否返回IM服务器的ip地址和端口号
+                if (!areReadyAccessIMServer)
+                {
+                    // Reached if run() is called before a successful lookup has filled host and port.
+                    debugException(new Exception("Can't get IMServer info! httpPost not success!"));
+                    return;
+                }
+                isChannelRunning = true;
+                //启动一个线程
+                Thread task = new Thread(new ThreadStart(runChannel));
+                task.Start();
             }
-            //启动一个线程
-            Thread task = new Thread(new ThreadStart(runChannel));
-            task.Start();
         }
 
         //创建socket,用于获取socket以连接IM如服务器
@@ -418,8 +428,9 @@ namespace com.ralvitec.net.im
                     }catch(System.InvalidOperationException e) {
                         Console.WriteLine(System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
                         Console.WriteLine("System.InvalidOperationException Error! Created socket again!:" + e);
-                        // This exception drops the socket so the next pass builds a fresh one
-                        // instead of reusing it.
+                        // This exception closes and drops the socket so the next pass builds a
+                        // fresh one instead of reusing it.
+                        imSocket.Close();
                         imSocket = null;
                         continue;
                     } catch (Exception e) {
@@ -463,11 +474,8 @@ namespace com.ralvitec.net.im
                             // a CONNECT packet; success is known only from a later CONNECT_ACK
                             // handled in runHandleRecvPackage.
                             IMDataPackage signinIMDataPack = IMDataPackage.makePackageByMessageType((byte)IMPackageHeader.__MESSAGETYPE_CONNECT, Setting.chBytes(signinPack));
-                            // Locked because puhsMessageQueue enqueues from caller threads while
-                            // this thread dequeues.
-                            lock (sendQueue) {
-                                sendQueue.Enqueue(signinIMDataPack);
-                            }
+                            // Goes ahead of the chat messages that wait for sign-in.
+                            pushControlPackage(signinIMDataPack);
                         }
                     }
                     //心跳
@@ -475,9 +483,7 @@ namespace com.ralvitec.net.im
                     {//到了心跳周期
                         // A null body gives a header-only packet of 9 bytes.
                         IMDataPackage heartBeatIMDataPack = IMDataPackage.makePackageByMessageType((byte)IMPackageHeader.__MESSAGETYPE_HEARTBEAT, null);
-                        lock (sendQueue) {
-                            sendQueue.Enqueue(heartBeatIMDataPack);
-                        }
+                        pushControlPackage(heartBeatIMDataPack);
                     }
                     // Paces the connected loop at about 150 ms per pass.
                     Thread.Sleep(150);
@@ -519,7 +525,10 @@ namespace com.ralvitec.net.im
             IMDataPackage onePackage = null;
             lock (sendQueue){
                 onePackage = null;
-                if (sendQueue.Count > 0) {
+                // Sends only on a connected socket, and holds chat messages until sign-in has been
+                // acknowledged; sign-in and heartbeat packages wait ahead of them.
+                if (sendQueue.Count > 0 && imSocket != null && imSocket.Connected
+                    && (isTheClientSignIn || sendQueue.Peek().header.messageType != IMPackageHeader.__MESSAGETYPE_MESSAGE)) {
                     onePackage = sendQueue.Dequeue();
                 }
             }
@@ -547,6 +556,22 @@ namespace com.ralvitec.net.im
                 }
             }
             return ret;
+        }
+
+        /// <summary>
+        ///  Puts a sign-in or heartbeat package at the front of the send queue. Locked because
+        ///  puhsMessageQueue enqueues from caller threads while this thread dequeues.
+        /// </summary>
+        private void pushControlPackage(IMDataPackage controlPackage)
+        {
+            lock (sendQueue) {
+                IMDataPackage[] waiting = sendQueue.ToArray();
+                sendQueue.Clear();
+                sendQueue.Enqueue(controlPackage);
+                foreach (IMDataPackage waitingPackage in waiting) {
+                    sendQueue.Enqueue(waitingPackage);
+                }
+            }
         }
 
         /// <summary>

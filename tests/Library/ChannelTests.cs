@@ -58,7 +58,11 @@ namespace FChat.Tests.Library
         {
             NorriFenClient c = client("fchat-pc-secret");
             Assert.True(c.open(server.RouteUrl, 10000));
+            // open() returns before sign-in; a message sent at once waits for it.
+            JObject early = new JObject { { "text", "early" } };
+            Assert.Equal(0, c.sendMessage(Me, early));
             expect("connected " + Me);
+            expect("message " + Me + " " + early.ToString(Newtonsoft.Json.Formatting.None));
 
             JObject message = new JObject { { "text", "你好" }, { "n", 1 } };
             Assert.Equal(0, c.sendMessage(Me, message));

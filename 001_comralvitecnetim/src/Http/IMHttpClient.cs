@@ -103,7 +103,7 @@ namespace com.ralvitec.net.im.Http
                         StringBuilder sb = new StringBuilder();
                         foreach (KeyValuePair<string, string> pair in (Dictionary<String, String>)httpRequestData)
                         {
-                            sb.Append(pair.Key).Append("=").Append(pair.Value).Append(and);
+                            sb.Append(WebUtility.UrlEncode(pair.Key)).Append("=").Append(WebUtility.UrlEncode(pair.Value)).Append(and);
                         }
                         if (httpUrl.IndexOf("?") > 0)
                         {
