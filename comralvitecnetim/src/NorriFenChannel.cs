@@ -81,7 +81,7 @@ namespace com.ralvitec.net.im
         /// Milliseconds without a successful send or receive before a heartbeat is queued. It is
         /// read on every loop pass, so setHeartBeatInterval also affects a running channel.
         /// </summary>
-        private int heartBeatInterval = 20000;   //心率信号灯 
+        private int heartBeatInterval = Setting.__HEARTBEAT_INTERVAL;   //心率信号灯 
         /// <summary>
         /// Null means the loop must build a new socket on its next pass; it is reset to null after
         /// an InvalidOperationException on connect and at shutdown.
@@ -460,7 +460,7 @@ namespace com.ralvitec.net.im
                         TimeSpan ts = DateTime.Now - signInTime;
                         // Example: with the last request sent at t=0 and no ack, the next pass
                         // after t=10 s queues another request.
-                        if (ts.TotalMilliseconds > 10000)
+                        if (ts.TotalMilliseconds > Setting.__SIGNTIME_INTERVAL)
                         {//时间间隔超过10秒
                             signInTime = DateTime.Now;
                             DataConnectInfoRequest connectinforequest = new DataConnectInfoRequest();
@@ -473,7 +473,7 @@ namespace com.ralvitec.net.im
                             // The JSON sign-in request is encoded as UTF-8 and sent as the body of
                             // a CONNECT packet; success is known only from a later CONNECT_ACK
                             // handled in runHandleRecvPackage.
-                            IMDataPackage signinIMDataPack = IMDataPackage.makePackageByMessageType((byte)IMPackageHeader.__MESSAGETYPE_CONNECT, Setting.chBytes(signinPack));
+                            IMDataPackage signinIMDataPack = IMDataPackage.makePackageByMessageType(IMPackageHeader.__MESSAGETYPE_CONNECT, Setting.chBytes(signinPack));
                             // Goes ahead of the chat messages that wait for sign-in.
                             pushControlPackage(signinIMDataPack);
                         }
@@ -482,7 +482,7 @@ namespace com.ralvitec.net.im
                     if ((DateTime.Now - lasttime).TotalMilliseconds > heartBeatInterval)
                     {//到了心跳周期
                         // A null body gives a header-only packet of 9 bytes.
-                        IMDataPackage heartBeatIMDataPack = IMDataPackage.makePackageByMessageType((byte)IMPackageHeader.__MESSAGETYPE_HEARTBEAT, null);
+                        IMDataPackage heartBeatIMDataPack = IMDataPackage.makePackageByMessageType(IMPackageHeader.__MESSAGETYPE_HEARTBEAT, null);
                         pushControlPackage(heartBeatIMDataPack);
                     }
                     // Paces the connected loop at about 150 ms per pass.
@@ -712,17 +712,17 @@ namespace com.ralvitec.net.im
                         {
                             // Heartbeats need no handling; their arrival has already refreshed
                             // lasttime in the channel thread.
-                            case (byte)(IMPackageHeader.__MESSAGETYPE_HEARTBEAT):
+                            case IMPackageHeader.__MESSAGETYPE_HEARTBEAT:
                                 { //心跳包
                                     break;
                                 }
-                            case (byte)(IMPackageHeader.__MESSAGETYPE_UPDATE_CHANNEL):
+                            case IMPackageHeader.__MESSAGETYPE_UPDATE_CHANNEL:
                                 {
                                     break;
                                 }
                             // A type of 0 is handled as a sign-in ack too; the body is decoded as
                             // UTF-8 JSON.
-                            case ((byte)(IMPackageHeader.__MESSAGETYPE_CONNECT_ACK)):
+                            case IMPackageHeader.__MESSAGETYPE_CONNECT_ACK:
                             case 0:
                                 { //登录ack
                                     DataConnectInfoResponse infoResponse = DataConnectInfoResponse.parse(Setting.chString(recvPackage.body.getBytes()));
@@ -741,7 +741,7 @@ namespace com.ralvitec.net.im
                                     }
                                     break;
                                 }
-                            case (byte)(IMPackageHeader.__MESSAGETYPE_MESSAGE):
+                            case IMPackageHeader.__MESSAGETYPE_MESSAGE:
                                 { //聊天消息
                                     // Messages are parsed only when a listener exists, and a body
                                     // that cannot be parsed is dropped without a callback.
@@ -757,7 +757,7 @@ namespace com.ralvitec.net.im
                                     }
                                     break;
                                 }
-                            case (byte)(IMPackageHeader.__MESSAGETYPE_KICK):
+                            case IMPackageHeader.__MESSAGETYPE_KICK:
                                 { //踢下线
                                     if (onIMClientListen != null)
                                     {

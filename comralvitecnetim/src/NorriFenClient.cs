@@ -122,14 +122,13 @@ namespace com.ralvitec.net.im
             if (Setting.chBytes(message.ToString()).Length >= Setting.__SENDMESSAGE_MAX_LENGTH) {
                 return 20040;  //发送内容超长
             }
-            DataSendInfo sendInfo = null;
-            sendInfo = new DataSendInfo();
+            DataSendInfo sendInfo = new DataSendInfo();
             sendInfo.target_client_id = chatToClientId;
             sendInfo.msg_content = message;
 
             //封装
             IMPackageHeader header = new IMPackageHeader();
-            header.messageType = (byte)(IMPackageHeader.__MESSAGETYPE_MESSAGE);
+            header.messageType = IMPackageHeader.__MESSAGETYPE_MESSAGE;
             IMPackageBody body = new IMPackageBody();
             String msg_json = DataSendInfo.parseToJson(sendInfo); 
             body.bodyBytes = Setting.chBytes(msg_json);

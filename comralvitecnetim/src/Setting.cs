@@ -44,16 +44,12 @@ namespace com.ralvitec.net.im
 
         public static string chString(byte[] BytesMessage)
         {
-            UTF8Encoding temp = new UTF8Encoding();
-            string strTransferred = temp.GetString(BytesMessage);
-            return strTransferred;
+            return new UTF8Encoding().GetString(BytesMessage);
         }
 
         public static byte[] chBytes(string StringMessage)
         {
-            UTF8Encoding temp = new UTF8Encoding();
-            byte[] buffTransferred = temp.GetBytes(StringMessage);
-            return buffTransferred;
+            return new UTF8Encoding().GetBytes(StringMessage);
         }
 
         /// <summary>

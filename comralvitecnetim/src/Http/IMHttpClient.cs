@@ -89,8 +89,7 @@ namespace com.ralvitec.net.im.Http
 
                 if (httpRequestData is string)
                 {
-                    string strContent = (string)httpRequestData;
-                    doPostGet(strContent);
+                    doPostGet((string)httpRequestData);
                 }
                 else if (httpRequestData is Dictionary<String, String>)
                 {
@@ -99,11 +98,10 @@ namespace com.ralvitec.net.im.Http
                     if (httpMethod == HttpMethod.Get)
                     {
 
-                        string and = "&";
                         StringBuilder sb = new StringBuilder();
                         foreach (KeyValuePair<string, string> pair in (Dictionary<String, String>)httpRequestData)
                         {
-                            sb.Append(WebUtility.UrlEncode(pair.Key)).Append("=").Append(WebUtility.UrlEncode(pair.Value)).Append(and);
+                            sb.Append(WebUtility.UrlEncode(pair.Key)).Append("=").Append(WebUtility.UrlEncode(pair.Value)).Append("&");
                         }
                         if (httpUrl.IndexOf("?") > 0)
                         {
