@@ -4,12 +4,10 @@ namespace FChat
     using FChat.Data;
     using FChat.HttpData;
     using System;
-    using System.CodeDom.Compiler;
     using System.Runtime.InteropServices;
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Input;
-    using System.Windows.Markup;
     using System.Windows.Media;
     using System.Collections.Generic;
     using System.IO;
@@ -109,7 +107,7 @@ namespace FChat
         private void clickSignInButton(object sender, RoutedEventArgs e)
         {
             this.inputUserName = xLoginNickname.Text;
-            this.inputPassword = xPassword.Password.ToString();
+            this.inputPassword = xPassword.Password;
 
             xButtonSignIn.IsEnabled = false;
             httpPostLogin(this.inputUserName, this.inputPassword, isSeller);
@@ -141,7 +139,7 @@ namespace FChat
                     break;
                 case 3:
                     shopInfo = new JsonShopInfo();
-                    this.DialogResult = Convert.ToBoolean(1);
+                    this.DialogResult = true;
                     Close();
                     break;
                 default:
@@ -170,11 +168,11 @@ namespace FChat
                         JsonLoginResponse logRsp = JsonLoginResponse.parse(rsp.data);
                         if (logRsp != null)
                         {
-                            userInfoRsp = JsonUserInfoInLoginResponse.parse1(logRsp.user_info);
+                            userInfoRsp = JsonUserInfoInLoginResponse.parseUserLogin(logRsp.user_info);
 
                             if (userInfoRsp != null)
                             {
-                                userInfoRsp.savePassword = (xSavePassword.IsChecked == true) ? true : false;
+                                userInfoRsp.savePassword = xSavePassword.IsChecked == true;
                                 userInfoRsp.password = xPassword.Password;
                                 httpGetSellerInfo();
 
@@ -197,10 +195,10 @@ namespace FChat
                             resetLoginButton();
                             return;
                         }
-                        userInfoRsp = JsonUserInfoInLoginResponse.parse2(rsp.data);
+                        userInfoRsp = JsonUserInfoInLoginResponse.parseSellerLogin(rsp.data);
                         if (userInfoRsp != null)
                         {
-                            userInfoRsp.savePassword = (xSavePassword.IsChecked == true) ? true : false;
+                            userInfoRsp.savePassword = xSavePassword.IsChecked == true;
                             userInfoRsp.password = xPassword.Password;
                             httpGetSellerInfo();
 
@@ -226,7 +224,7 @@ namespace FChat
                         }
                     }
 
-                    this.DialogResult = Convert.ToBoolean(1);
+                    this.DialogResult = true;
                     Close();
                     break;
                 case 2000:
@@ -252,7 +250,6 @@ namespace FChat
         private void httpGetSellerInfo()
         {
             int index = 3;
-            String url = FCSetting.getAppUrlByIdx(index);
 
             IMHttpClient httpClient = new IMHttpClient();
             httpClient.setUrl(FCSetting.getAppUrlByIdx(index));
@@ -275,7 +272,6 @@ namespace FChat
             {
                 index = 2;
             }
-            String url = FCSetting.getAppUrlByIdx(index);
 
             IMHttpClient httpClient = new IMHttpClient();
             httpClient.setUrl(FCSetting.getAppUrlByIdx(index));

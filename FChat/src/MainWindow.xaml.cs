@@ -95,7 +95,7 @@ namespace FChat
 
             LoginWindow loginWindow    = new LoginWindow();
             loginWindow.ShowDialog();
-            if (loginWindow.DialogResult != Convert.ToBoolean(1)) {
+            if (loginWindow.DialogResult != true) {
                 this.Close();
                 return;
             }
@@ -423,19 +423,19 @@ namespace FChat
             IMPackage.IMDataPackage errorPackage     = exception._errorPackage;
             if (errorPackage != null)
             {
-                tbChatMessage tbChateMsg = convetTotbChateMessage(errorPackage);
-                if (tbChateMsg == null)
+                tbChatMessage tbChatMsg = convertToTbChatMessage(errorPackage);
+                if (tbChatMsg == null)
                 {
                     return;
                 }
-                handleSendFailMessage(tbChateMsg);
+                handleSendFailMessage(tbChatMsg);
             }
         }
 
-        public tbChatMessage convetTotbChateMessage(IMPackage.IMDataPackage erPackage)
+        public tbChatMessage convertToTbChatMessage(IMPackage.IMDataPackage erPackage)
         {
             IMPackage.IMPackageBody body = erPackage.body;
-            if (erPackage.header.messageType == 16 && body != null)
+            if (erPackage.header.messageType == IMPackage.IMPackageHeader.__MESSAGETYPE_MESSAGE && body != null)
             {
                 string jsonStr = Setting.chString(body.bodyBytes);
                 if (String.IsNullOrEmpty(jsonStr))
@@ -501,7 +501,7 @@ namespace FChat
 
             if (tbMessage.ClientId_From.Equals(accountInfo.ClientId))
             {
-                if (tbMessage.ChatType == 7)
+                if (tbMessage.ChatType == (int)ChatMessageType.System)
                 {
                     if ("CLOSE".Equals(tbMessage.ChatContent))
                     {
@@ -519,14 +519,14 @@ namespace FChat
                 // 声音提示
                 if (normalSetting.isTrue(eSetting.Sound))
                 {
-                    if (tbMessage.ChatType != 7)
+                    if (tbMessage.ChatType != (int)ChatMessageType.System)
                     {
                         FCSetting.sound("message.wav");
                     }
                 }
             }
             // 控制消息是不显示的
-            if (tbMessage.ChatType == 7) {
+            if (tbMessage.ChatType == (int)ChatMessageType.System) {
                 return;
             }
 
@@ -554,7 +554,7 @@ namespace FChat
                 tbMessage.ClientId_Group  = accountInfo.ShopId;
                 tbMessage.ChatContent     = accountInfo.AskReply;
                 tbMessage.messageDirection= MessageDirection.ChatTo;
-                tbMessage.ChatType        = 0;
+                tbMessage.ChatType        = (int)ChatMessageType.Text;
                 tbMessage.ClientId_To     = chatMessage.ClientId_From;
                 tbMessage.ClientId_To_Avatar = chatMessage.ClientId_From_Avatar;
                 tbMessage.ClientId_To_Nickname = chatMessage.ClientId_From_Nickname;
@@ -593,7 +593,7 @@ namespace FChat
             Image image = this.FindName(menu_name) as Image;
             if (image != null)
             {
-                image.Opacity = (double)menuDictionary[menu_name].imageBlurOpacity;
+                image.Opacity = menuDictionary[menu_name].imageBlurOpacity;
             }
         }
         private void SetMenuUnblur(string menu_name)
@@ -605,7 +605,7 @@ namespace FChat
             Image image = this.FindName(menu_name) as Image;
             if (image != null)
             {
-                image.Opacity = (double)menuDictionary[menu_name].imageOpacity;
+                image.Opacity = menuDictionary[menu_name].imageOpacity;
             }
         }
         public void xMenuItem_MouseUp(object sender, MouseButtonEventArgs e)
@@ -916,14 +916,14 @@ namespace FChat
                 chatContentPanel.Children.Add(chatMessageContainer);
             }
 
-            ScrollViewer scollViewer = this.FindName("xHotChatContentScrollViewer") as ScrollViewer;
+            ScrollViewer scrollViewer = this.FindName("xHotChatContentScrollViewer") as ScrollViewer;
             if (tabItemIdx == 1)
             {
-                scollViewer          = this.FindName("xHisChatContentScrollViewer") as ScrollViewer;
+                scrollViewer          = this.FindName("xHisChatContentScrollViewer") as ScrollViewer;
             }
-            if (scollViewer  != null)
+            if (scrollViewer  != null)
             {
-                scollViewer.ScrollToBottom();
+                scrollViewer.ScrollToBottom();
             }
         }
 
@@ -973,15 +973,15 @@ namespace FChat
             dispChatMessageItem(chatMessage, chatMessageContainer);
             chatContentPanel.Children.Add(chatMessageContainer);
 
-            ScrollViewer scollViewer        = this.FindName("xHotChatContentScrollViewer") as ScrollViewer;
-            if (scollViewer != null)
+            ScrollViewer scrollViewer        = this.FindName("xHotChatContentScrollViewer") as ScrollViewer;
+            if (scrollViewer != null)
             {
-                scollViewer.ScrollToBottom();
+                scrollViewer.ScrollToBottom();
             }
         }
         public void dispChatMessageItem(tbChatMessage message,  WrapPanel panel)
         {
-            if (message.ChatType == 7)
+            if (message.ChatType == (int)ChatMessageType.System)
             {
                 return;
             }
@@ -1014,7 +1014,7 @@ namespace FChat
                             TextBlock tipMessage       = new TextBlock();
                             tipMessage.FontSize        = 14;
                             tipMessage.TextWrapping    = TextWrapping.Wrap;
-                            tipMessage.Text            = (String)muiltContent.content;
+                            tipMessage.Text            = muiltContent.content;
                             if ("[图片]".Equals(muiltContent.content.Trim()))
                             {
                                 continue;
@@ -1039,7 +1039,7 @@ namespace FChat
 
             switch (message.ChatType)
             {
-                case 1:
+                case (int)ChatMessageType.Image:
                     if (!String.IsNullOrEmpty(message.Extras))
                     {
                         Image chatImg               = new Image();
@@ -1053,7 +1053,7 @@ namespace FChat
             }
             chatContentPanel.Tag        = message;
 
-            if (message.ChatType == 4)
+            if (message.ChatType == (int)ChatMessageType.Product)
             {
                 chatContentPanel.MouseLeftButtonUp  += new MouseButtonEventHandler(xChatMessageItem_MouseUp);
                 chatContentPanel.MouseEnter         += new MouseEventHandler(xChatMessageItem_MouseEnter);
@@ -1072,7 +1072,7 @@ namespace FChat
         private void xChatAvatarItem_MouseUp(object sender, MouseButtonEventArgs e)
         {
             Image clickImage = sender as Image;
-            System.Windows.Point p = clickImage.TransformToAncestor((Visual)this).Transform(new System.Windows.Point(0, 0));
+            System.Windows.Point p = clickImage.TransformToAncestor(this).Transform(new System.Windows.Point(0, 0));
 
             tbChatMessage chatMessage = (tbChatMessage)clickImage.Tag;
             
@@ -1094,7 +1094,7 @@ namespace FChat
         {
             WrapPanel chatMsgPanel  = sender as WrapPanel;
             tbChatMessage chatMsg   = (tbChatMessage)chatMsgPanel.Tag;
-            if (chatMsg.ChatType == 4 && !String.IsNullOrEmpty(chatMsg.Extras))
+            if (chatMsg.ChatType == (int)ChatMessageType.Product && !String.IsNullOrEmpty(chatMsg.Extras))
             {
                 mobileBrower.goUrlAndActive(chatMsg.Extras);
             }
@@ -1138,7 +1138,7 @@ namespace FChat
                 return;
             }
 
-            int blackCount            = richTextBox.Document.Blocks.Count;
+            int blockCount            = richTextBox.Document.Blocks.Count;
             StringBuilder stringBuilder  = new StringBuilder();
 
             Image imgInLines          = null;
@@ -1241,7 +1241,7 @@ namespace FChat
             tbMessage.ChatContent       = "";
             tbMessage.messageDirection  = MessageDirection.ChatTo;
             tbMessage.Extras            = uploadImageUrl;
-            tbMessage.ChatType          = 1;
+            tbMessage.ChatType          = (int)ChatMessageType.Image;
             sendChatMessage(tbMessage);
         }
         private void sendChatMessage(tbChatMessage chatMessage)
@@ -1258,13 +1258,13 @@ namespace FChat
         
         private void handleSendFailMessage(tbChatMessage chatMessage)
         {
-            if (chatMessage.ChatType == 0)
+            if (chatMessage.ChatType == (int)ChatMessageType.Text)
             {
                 Application.Current.Dispatcher.BeginInvoke(
                     new delegateHandlerFailedSendMessage(addSendFailedPanelToContainer),
                         chatMessage.ChatContent, chatMessage);
             }
-            else if (chatMessage.ChatType == 1)
+            else if (chatMessage.ChatType == (int)ChatMessageType.Image)
             {
                 Application.Current.Dispatcher.BeginInvoke(
                     new delegateHandlerFailedSendMessage(addSendFailedPanelToContainer),
@@ -1487,7 +1487,7 @@ namespace FChat
             return responseContent;
         }
 
-        public string uploadFileToOSS_t(object abslutionFileName)
+        public string uploadFileToOSS_t(object absoluteFileName)
         {
             FCSetting.getAppUrlByIdx(4);
             return null;
@@ -1804,7 +1804,7 @@ namespace FChat
                     tbMessage.ClientId_Group        = accountInfo.ShopId;
                     tbMessage.ChatContent           = "ASK";
                     tbMessage.messageDirection      = MessageDirection.ChatTo;
-                    tbMessage.ChatType              = 7;
+                    tbMessage.ChatType              = (int)ChatMessageType.System;
                     JsonMessage jsonMessage         = new JsonMessage(tbMessage);
                     imClient.sendMessage(chatWithUser.ClientId, JObject.Parse(JsonMessage.parseToJson(jsonMessage)));
                     break;
@@ -1824,12 +1824,12 @@ namespace FChat
         {
             RichTextBox richTextBox         = this.FindName("xRichTextInput") as RichTextBox;
             TextRange documentRange         = new TextRange(richTextBox.Document.ContentStart, richTextBox.Document.ContentEnd);
-            int blackCount                  = richTextBox.Document.Blocks.Count;
-            while (blackCount > 1)
+            int blockCount                  = richTextBox.Document.Blocks.Count;
+            while (blockCount > 1)
             {
                 Block block                 = richTextBox.Document.Blocks.LastBlock;
                 richTextBox.Document.Blocks.Remove(block);
-                blackCount                  = richTextBox.Document.Blocks.Count;
+                blockCount                  = richTextBox.Document.Blocks.Count;
             }
 
             string text                     = documentRange.Text.Replace("\r\n", "");
@@ -1981,7 +1981,7 @@ namespace FChat
                 tbMessage.ClientId_Group        = accountInfo.ShopId;
                 tbMessage.ChatContent           = "CLOSE";
                 tbMessage.messageDirection      = MessageDirection.ChatTo;
-                tbMessage.ChatType              = 7;
+                tbMessage.ChatType              = (int)ChatMessageType.System;
 
                 JsonMessage jsonMessage         = new JsonMessage(tbMessage);
                 imClient.sendMessage(user.ClientId, JObject.Parse(JsonMessage.parseToJson(jsonMessage)));

@@ -2,7 +2,6 @@ namespace FChat
 {
     using FChat.Data;
     using System;
-    using System.CodeDom.Compiler;
     using System.IO;
     using System.Windows;
     using System.Windows.Controls;
@@ -54,7 +53,7 @@ namespace FChat
                 WrapPanel w2 = o as WrapPanel;
                 foreach (object v in xHotChatUserPanel.Children)
                 {
-                    WrapPanel wrapPanel = ((UIElement)v) as WrapPanel;
+                    WrapPanel wrapPanel = v as WrapPanel;
                     if (chatMessage.ClientId_From.Equals(wrapPanel.Tag))
                     {
                         w2 = wrapPanel;

@@ -1,10 +1,8 @@
 namespace FChat
 {
     using System;
-    using System.CodeDom.Compiler;
     using System.Windows;
     using System.Windows.Controls;
-    using System.Windows.Markup;
     using System.Windows.Media;
     using FChat.Data;
 
@@ -26,7 +24,7 @@ namespace FChat
             Point Position = image.TransformToAncestor(main).Transform(new Point(0, 0));
             tbChatMessage userInfo = (tbChatMessage)image.Tag;
             double xPosition = main.Left + Position.X + image.ActualWidth + 7;
-            double yPostion = main.Top + Position.Y;
+            double yPosition = main.Top + Position.Y;
 
             UserInfoWindow userInfoWindow = new UserInfoWindow();
             userInfoWindow.xAccountName.Text = userInfo.ClientId_From_Nickname;
@@ -57,7 +55,7 @@ namespace FChat
             }
             userInfoWindow.xCar.Text = userInfo.Default_Car;
             userInfoWindow.Left = xPosition;
-            userInfoWindow.Top = yPostion;
+            userInfoWindow.Top = yPosition;
             userInfoWindow.Owner = main;
             userInfoWindow.Topmost = true;
             return userInfoWindow.ShowDialog();

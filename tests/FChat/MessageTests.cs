@@ -62,16 +62,16 @@ namespace FChat.Tests.FChat
         public void LoginResponsesParse()
         {
             JsonHttpResponse buyer = JsonHttpResponse.parse("{\"errcode\":0,\"errmsg\":\"\",\"data\":{\"user_info\":{\"token\":\"t\",\"upload_token\":\"u\",\"user_id\":\"7\",\"user_name\":\"wang\",\"user_head\":\"h\",\"upload_auth\":\"a\",\"client_id\":\"C\"}}}");
-            JsonUserInfoInLoginResponse user = JsonUserInfoInLoginResponse.parse1(JsonLoginResponse.parse(buyer.data).user_info);
+            JsonUserInfoInLoginResponse user = JsonUserInfoInLoginResponse.parseUserLogin(JsonLoginResponse.parse(buyer.data).user_info);
             Assert.Equal("wang", user.user_name);
             Assert.Equal("C", user.client_id);
             Assert.Equal("t", user.token);
 
             JsonHttpResponse seller = JsonHttpResponse.parse("{\"errcode\":0,\"data\":{\"token\":\"t\",\"upload_token\":\"u\",\"user_id\":\"7\",\"name\":\"小枫\",\"user_head\":\"h\",\"upload_auth\":\"a\",\"client_id\":\"S\"}}");
             Assert.Equal("", seller.errmsg);
-            JsonUserInfoInLoginResponse sellerInfo = JsonUserInfoInLoginResponse.parse2(seller.data);
+            JsonUserInfoInLoginResponse sellerInfo = JsonUserInfoInLoginResponse.parseSellerLogin(seller.data);
             Assert.Equal("小枫", sellerInfo.user_name);
-            Assert.Null(JsonUserInfoInLoginResponse.parse1(seller.data));
+            Assert.Null(JsonUserInfoInLoginResponse.parseUserLogin(seller.data));
 
             JsonHttpResponse refused = JsonHttpResponse.parse("{\"errcode\":1001,\"errmsg\":\"用户名或密码错误\",\"data\":\"\"}");
             Assert.Equal(1001, refused.errcode);

@@ -131,8 +131,8 @@ namespace FChat.Data
             this.Id = 0;
             this.ChatDate = FCSetting.DateTime2ChDate(System.DateTime.Now);
             this.ChannelType = 0;
-            this.ChatType = 0;
-            this.Version = Convert.ToDouble("1");
+            this.ChatType = (int)ChatMessageType.Text;
+            this.Version = 1;
             this.ClientId_Group = ClientId_To;
             this.Status = 0;
             this.CreateDate = FCSetting.DateTime2ChDate(System.DateTime.Now);
@@ -155,8 +155,8 @@ namespace FChat.Data
             this.Id = 0;
             this.ChatDate = FCSetting.DateTime2ChDate(System.DateTime.Now);
             this.ChannelType = 0;
-            this.ChatType = 0;
-            this.Version = Convert.ToDouble("1");
+            this.ChatType = (int)ChatMessageType.Text;
+            this.Version = 1;
             this.ClientId_Group = ClientId_To;
             this.Status = 0;
             this.CreateDate = FCSetting.DateTime2ChDate(System.DateTime.Now);
@@ -233,16 +233,16 @@ namespace FChat.Data
             this.ChatContent = jsonMessage.data == null ? null : jsonMessage.data.content;
             switch (this.ChatType)
             {
-                case 1:
+                case (int)ChatMessageType.Image:
                     this.Extras = jsonMessage.data.image_url;
                     break;
-                case 2:
+                case (int)ChatMessageType.File:
                     this.Extras = jsonMessage.data.file_url;
                     break;
-                case 3:
+                case (int)ChatMessageType.Voice:
                     this.Extras = jsonMessage.data.voice_url;
                     break;
-                case 4:
+                case (int)ChatMessageType.Product:
                     this.Extras = jsonMessage.data.product_url;
                     break;
                 default:

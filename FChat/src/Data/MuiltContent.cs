@@ -21,7 +21,7 @@ namespace FChat.Data
             {
                 return lm;
             }
-            string ss = (string)source.Clone();
+            string ss = source;
 
             while (true)
             {

@@ -94,17 +94,17 @@ namespace FChat.HttpData
                 rt.share_url = jobj["share_url"].ToString();
                 rt.erweima_url = jobj["erweima_url"].ToString();
 
-                JObject jobj1 = JObject.Parse(jobj["shop_info"].ToString());
-                rt.shop_id = jobj1["store_id"].ToString();
-                rt.shop_name = jobj1["shop_name"].ToString();
+                JObject shopInfoObj = JObject.Parse(jobj["shop_info"].ToString());
+                rt.shop_id = shopInfoObj["store_id"].ToString();
+                rt.shop_name = shopInfoObj["shop_name"].ToString();
 
-                rt.shop_logo = jobj1["shop_logo"].ToString();
-                rt.user_name = jobj1["user_name"].ToString();
-                rt.region_name = jobj1["region_name"].ToString();
-                rt.address = jobj1["address"].ToString();
-                rt.phone = jobj1["phone"].ToString();
-                rt.status = jobj1["state"].ToString();
-                rt.company = jobj1["company"].ToString();
+                rt.shop_logo = shopInfoObj["shop_logo"].ToString();
+                rt.user_name = shopInfoObj["user_name"].ToString();
+                rt.region_name = shopInfoObj["region_name"].ToString();
+                rt.address = shopInfoObj["address"].ToString();
+                rt.phone = shopInfoObj["phone"].ToString();
+                rt.status = shopInfoObj["state"].ToString();
+                rt.company = shopInfoObj["company"].ToString();
             }
             catch
             {
@@ -207,7 +207,7 @@ namespace FChat.HttpData
         public bool autoLogin { get; set; }//是否自动登录
         public string password { get; set; }
 
-        public static JsonUserInfoInLoginResponse parse1(string source)
+        public static JsonUserInfoInLoginResponse parseUserLogin(string source)
         {
             JsonUserInfoInLoginResponse rt = new JsonUserInfoInLoginResponse();
             try
@@ -227,7 +227,7 @@ namespace FChat.HttpData
             }
             return rt;
         }
-        public static JsonUserInfoInLoginResponse parse2(string source)
+        public static JsonUserInfoInLoginResponse parseSellerLogin(string source)
         {
             JsonUserInfoInLoginResponse rt = new JsonUserInfoInLoginResponse();
             try

@@ -20,7 +20,7 @@ namespace FChat.Menu
         /// <summary>
         /// Signature of owner.flashChatContentPanel: the messages, then the tab (0 chat, 1 history).
         /// </summary>
-        protected delegate void deletegaeDispMessageInContentPanel(List<tbChatMessage> chatMessageList, int tabItemIdx);
+        protected delegate void delegateDispMessageInContentPanel(List<tbChatMessage> chatMessageList, int tabItemIdx);
 
         protected MainWindow owner;
         protected tbAccountInfo accountInfo;

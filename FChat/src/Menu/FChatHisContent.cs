@@ -48,7 +48,7 @@ namespace FChat.Menu
                 this.hotChatUserInfo = null;
                 // The null list clears the panel; this view always passes 1 as the second
                 // argument.
-                Application.Current.Dispatcher.BeginInvoke(new deletegaeDispMessageInContentPanel(owner.flashChatContentPanel), new object[] { null, 1 });
+                Application.Current.Dispatcher.BeginInvoke(new delegateDispMessageInContentPanel(owner.flashChatContentPanel), new object[] { null, 1 });
             }
             else
             {
@@ -89,7 +89,7 @@ namespace FChat.Menu
                 // These three updates are queued on the UI dispatcher in this order: title,
                 // messages, then page indicator.
                 Application.Current.Dispatcher.BeginInvoke(new dispChatWindowTitle(owner.flashChatWindowTitle), new object[] { hotChatUserInfo, chatMsgs });
-                Application.Current.Dispatcher.BeginInvoke(new deletegaeDispMessageInContentPanel(owner.flashChatContentPanel), new object[] { chatMsgs, 1 });
+                Application.Current.Dispatcher.BeginInvoke(new delegateDispMessageInContentPanel(owner.flashChatContentPanel), new object[] { chatMsgs, 1 });
                 Application.Current.Dispatcher.BeginInvoke(new delegateFlashHisPageInfo(owner.flashHisPageInfo), new object[] { userProperty.pageNo, userProperty.pageCount });
             }
         }
@@ -120,7 +120,7 @@ namespace FChat.Menu
                 // The pre-increment saves the new page number in the cached entry before the read.
                 List<tbChatMessage> chatMsgs = readAPageChatMessageList(clientId, ++userProperty.pageNo);
                 userProperty.chatMessageList = chatMsgs;
-                Application.Current.Dispatcher.BeginInvoke(new deletegaeDispMessageInContentPanel(owner.flashChatContentPanel), new object[] { chatMsgs, 1 });
+                Application.Current.Dispatcher.BeginInvoke(new delegateDispMessageInContentPanel(owner.flashChatContentPanel), new object[] { chatMsgs, 1 });
                 Application.Current.Dispatcher.BeginInvoke(new delegateFlashHisPageInfo(owner.flashHisPageInfo), new object[] { userProperty.pageNo, userProperty.pageCount });
             }
         }
@@ -149,7 +149,7 @@ namespace FChat.Menu
             {   
                 List<tbChatMessage> chatMsgs = readAPageChatMessageList(clientId, --userProperty.pageNo);
                 userProperty.chatMessageList = chatMsgs;
-                Application.Current.Dispatcher.BeginInvoke(new deletegaeDispMessageInContentPanel(owner.flashChatContentPanel), new object[] { chatMsgs, 1 });
+                Application.Current.Dispatcher.BeginInvoke(new delegateDispMessageInContentPanel(owner.flashChatContentPanel), new object[] { chatMsgs, 1 });
                 Application.Current.Dispatcher.BeginInvoke(new delegateFlashHisPageInfo(owner.flashHisPageInfo), new object[] { userProperty.pageNo, userProperty.pageCount });
             }
         }
@@ -180,7 +180,7 @@ namespace FChat.Menu
 
                 List<tbChatMessage> chatMsgs = readAPageChatMessageList(clientId, userProperty.pageNo);
                 userProperty.chatMessageList = chatMsgs;
-                Application.Current.Dispatcher.BeginInvoke(new deletegaeDispMessageInContentPanel(owner.flashChatContentPanel), new object[] { chatMsgs, 1 });
+                Application.Current.Dispatcher.BeginInvoke(new delegateDispMessageInContentPanel(owner.flashChatContentPanel), new object[] { chatMsgs, 1 });
                 Application.Current.Dispatcher.BeginInvoke(new delegateFlashHisPageInfo(owner.flashHisPageInfo), new object[] { userProperty.pageNo, userProperty.pageCount });
             }
         }
@@ -194,7 +194,7 @@ namespace FChat.Menu
             if (hotChatUserInfo == null)
             {
                 this.hotChatUserInfo = null;
-                Application.Current.Dispatcher.BeginInvoke(new deletegaeDispMessageInContentPanel(owner.flashChatContentPanel), new object[] { null, 1 });
+                Application.Current.Dispatcher.BeginInvoke(new delegateDispMessageInContentPanel(owner.flashChatContentPanel), new object[] { null, 1 });
             }
             else
             {
@@ -218,7 +218,7 @@ namespace FChat.Menu
                 cp.chatMessageList = chatMsgs;
 
                 Application.Current.Dispatcher.BeginInvoke(new dispChatWindowTitle(owner.flashChatWindowTitle), new object[] { hotChatUserInfo, chatMsgs });
-                Application.Current.Dispatcher.BeginInvoke(new deletegaeDispMessageInContentPanel(owner.flashChatContentPanel), new object[] { chatMsgs, 1 });
+                Application.Current.Dispatcher.BeginInvoke(new delegateDispMessageInContentPanel(owner.flashChatContentPanel), new object[] { chatMsgs, 1 });
                 Application.Current.Dispatcher.BeginInvoke(new delegateFlashHisPageInfo(owner.flashHisPageInfo), new object[] { cp.pageNo, cp.pageCount });
             }
         }

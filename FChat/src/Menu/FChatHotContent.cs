@@ -17,7 +17,7 @@ namespace FChat.Menu
         /// Signature of owner.flashChatContentItem, which receives one message rather than a whole
         /// list.
         /// </summary>
-        protected delegate void deletegaeDispAItemMessageInContentPanel(tbChatMessage t);
+        protected delegate void delegateDispAItemMessageInContentPanel(tbChatMessage t);
         private delegate void dispChatWindowTitle(tbHotChatUserInfo userInfo, List<tbChatMessage> tbChatMsgs);
 
         private FChatHotContent()
@@ -72,7 +72,7 @@ namespace FChat.Menu
             // the new item is appended to the window.
             if (hotChatUserInfo != null && hotChatUserInfo.ClientId.Equals(userClientId))
             {
-                Application.Current.Dispatcher.BeginInvoke(new deletegaeDispAItemMessageInContentPanel(owner.flashChatContentItem), new object[] { aAddMessage });
+                Application.Current.Dispatcher.BeginInvoke(new delegateDispAItemMessageInContentPanel(owner.flashChatContentItem), new object[] { aAddMessage });
             }
         }
 
@@ -83,7 +83,7 @@ namespace FChat.Menu
                 this.hotChatUserInfo = null;
                 // This view passes 0 as the panel's second argument, where the history view passes
                 // 1.
-                Application.Current.Dispatcher.BeginInvoke(new deletegaeDispMessageInContentPanel(owner.flashChatContentPanel), new object[] { null, 0 });
+                Application.Current.Dispatcher.BeginInvoke(new delegateDispMessageInContentPanel(owner.flashChatContentPanel), new object[] { null, 0 });
             }
             else
             {
@@ -109,7 +109,7 @@ namespace FChat.Menu
                 }
 
                 Application.Current.Dispatcher.BeginInvoke(new dispChatWindowTitle(owner.flashChatWindowTitle), new object[] { hotChatUserInfo, chatMsgs });
-                Application.Current.Dispatcher.BeginInvoke(new deletegaeDispMessageInContentPanel(owner.flashChatContentPanel), new object[] { chatMsgs, 0 });
+                Application.Current.Dispatcher.BeginInvoke(new delegateDispMessageInContentPanel(owner.flashChatContentPanel), new object[] { chatMsgs, 0 });
             }
         }
     }
